@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Start and Update are empty, so this component has no behaviour.
+/// </summary>
+public class Achievement : MonoBehaviour 
+{
+    private void Start()
+	{
+    }
+	// Update is called once per frame
+	void Update () {
+		
+	}
+}

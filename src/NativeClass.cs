@@ -1,0 +1,58 @@
+using UnityEngine;
+
+public class NativeClass
+{
+    /// <summary>
+    /// Every call below resolves this Java class by name, so it must match the class shipped in the
+    /// Android plugin.
+    /// </summary>
+    private static string JAVA_CLASS = "com.jni.CallbackHelper";
+
+    /// <summary>
+    /// Only Home gets its own name; every other location is sent to the Java side as "default".
+    /// </summary>
+    static string getLocaltionName(BannerLocation location)
+    {
+        if(location == BannerLocation.Home)
+        {
+            return "Home";
+        }
+        else
+        {
+            return "default";
+        }
+    }
+
+    public static void ShowBanner(BannerLocation location)
+    {
+        Debug.Log("ShowBanner");
+
+        // A new AndroidJavaClass handle is made on each call and only its static methods are used.
+        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        obj.CallStatic("showBanner", getLocaltionName(location));
+    }
+
+    public static void HideBanner(BannerLocation location)
+    {
+        Debug.Log("HideBanner");
+        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        obj.CallStatic("hideBanner", getLocaltionName(location));
+    }
+
+    public static void ShowInterstitialAd()
+    {
+
+        Debug.Log("showInterstitialAd");
+        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        obj.CallStatic("showInterstitialAd");
+    }
+
+    /// <summary>
+    /// Closing the game is left to the Java side, with no Unity-side shutdown done here first.
+    /// </summary>
+    public static void GameExit()
+    {
+        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        obj.CallStatic("gameExit");
+    }
+}
