@@ -15,6 +15,7 @@ public class AIInputWrapper : ISnowBallInput
         Stay,
         RandomWalk,
         AttackPlayer,
+        TargetToComeNear,
     }
 
     /// <summary>
@@ -53,11 +54,11 @@ public class AIInputWrapper : ISnowBallInput
                 break;
 
             case AiType.AttackPlayer:
+            case AiType.TargetToComeNear:
                 this.ai = new AIControllerAttackPlayer();
                 break;
         }
 
-        // Any other value leaves ai unassigned or unchanged.
         ai.Init(this, this.character, layerMask);
     }
 }

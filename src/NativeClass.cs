@@ -13,7 +13,7 @@ public class NativeClass
     /// </summary>
     static string getLocaltionName(BannerLocation location)
     {
-        if(location == BannerLocation.Home)
+        if(location == BannerLocation.HomeBanner)
         {
             return "Home";
         }

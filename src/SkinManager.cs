@@ -12,6 +12,7 @@ public class SkinManager : SingletonMonoBehaviour<SkinManager> {
     [SerializeField]
     private Color[] colors;
     void Start () {
+        PlayerState.ChangeSkin(GetSkin(0, 0));
     }
 
     void SetColor(Color color)

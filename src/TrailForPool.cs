@@ -19,8 +19,9 @@ public class TrailForPool : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        isFirstStart = false;
         trail = GetComponent<TrailRenderer>();
+        if (this.isFirstStart is false) return;
+        isFirstStart = false;
 
         StateManager.Result.OnEnd.Subscribe(_ => {
             trail.time = 0;
