@@ -12,7 +12,7 @@ using UnityEngine.UI;
 public class Commands
 {
     static readonly Vector2 FingerStart = new Vector2(540, 960);
-    readonly Scene scene;
+    public readonly Scene scene;
     readonly TextWriter output;
     Vector2 finger;
     bool fingerDown;

@@ -10,7 +10,13 @@ namespace UnityEngine
     public sealed class Rigidbody : Component
     {
         [field: SerializeField] public bool useGravity { get; set; } = true;
-        [field: SerializeField] public bool isKinematic { get; set; }
+        [SerializeField] bool m_IsKinematic;
+        /// A body made kinematic loses its velocity, as a kinematic body has none.
+        public bool isKinematic
+        {
+            get => m_IsKinematic;
+            set { m_IsKinematic = value; if (value) velocity = angularVelocity = Vector3.zero; }
+        }
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         internal Vector3 acceleration;
