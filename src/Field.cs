@@ -110,7 +110,7 @@ public class Field : MonoBehaviour
         timer += Time.deltaTime;
 
         int idx = Mathf.FloorToInt(timer / this.breakPerTime);
-        if (idx >= this.BreakableParts.Count) return;
+        if (idx > this.BreakableParts.Count) return;
 
         // One part starts breaking each time the index goes up; a frame that skips an index starts
         // only the latest part.

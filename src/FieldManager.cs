@@ -45,19 +45,6 @@ public class FieldManager : SingletonMonoBehaviour<FieldManager>
         StateManager.LosePlayer.OnUpdate.Subscribe(_ => {
             UpdateStatus();
         });
-
-
-        // This subscription and the next repeat earlier ones, so in Game and Result states the
-        // arena is updated twice per frame.
-        StateManager.Game.OnUpdate.Subscribe(_ =>
-        {
-            UpdateStatus();
-        });
-
-        StateManager.Result.OnUpdate.Subscribe(_ =>
-        {
-            UpdateStatus();
-        });
     }
 
     void UpdateStatus()

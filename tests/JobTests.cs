@@ -170,21 +170,21 @@ public class JobTests
             Assert.True(Until(() => In(StateManager.CountDown) && P.heldBall));
             var held = P.heldBall;
             held.UpdateSize(10);
-            w.Do("drag 0 1 0.1", "release");
+            w.Do("drag 0 0 0.1", "release");
             Assert.Same(held, P.heldBall);
 
             w.ToGame(stay: true);
             w.Do("wait 0.6");
             var small = P.heldBall;
             small.Size = 0.5f;
-            w.Do("drag 0 1 0.1", "release");
+            w.Do("drag 0 0 0.1", "release");
             Assert.Same(small, P.heldBall);
 
             small.UpdateSize(3);
             P.transform.rotation = Quaternion.Euler(0, -90, 0);
             var from = small.transform.position;
             var grown = small.Size;
-            w.Do("drag 0 1 0.05", "release");
+            w.Do("drag 0 0 0.05", "release");
             Assert.Null(P.heldBall);
             var shotAt = EngineHost.Time;
             w.Do("wait 0.2");
