@@ -209,7 +209,7 @@ namespace UnityEngine
         public static void Load()
         {
             Core.loaded = true;
-            foreach (var go in Core.objects.ToArray()) if (go.transform.parent == null) Core.Refresh(go);
+            foreach (var go in Core.objects.ToArray()) if (go.transform.parentTransform == null) Core.Refresh(go);
         }
 
         public static void Step() => Core.Step();

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent => parentTransform;
         public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
