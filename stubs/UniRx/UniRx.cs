@@ -104,7 +104,7 @@ namespace UniRx
         }
     }
 
-    // Hidden driver: counts Update frames and game time, and runs callbacks when they are due.
+    // Hidden driver: runs each callback in its Update once the engine's frame count or game clock reaches it.
     sealed class MainThreadTicker : MonoBehaviour
     {
         sealed class Item { public bool byFrame; public double due; public Action action; }
