@@ -14,8 +14,9 @@ public class Model : MonoBehaviour
     BallHolderController controller;
     public void SetColor(Color color)
     {
-        // Rents one trail per anchor; calling this again adds more trails without returning the
-        // old ones.
+        // Tints the body material, then rents one trail per anchor; calling this again adds more
+        // trails without returning the old ones.
+        GetComponent<Renderer>().materials[bodyMaterialIndex].color = color;
         foreach (var an in trailAnchors)
         {
             var trail = PoolManager.Instance.wheelTrailPool.Rent();

@@ -457,6 +457,8 @@ public class JobTests
     {
         var skin = SkinManager.Instance.GetSkin(1, 0);
         Assert.NotSame(skin, SkinManager.Instance.GetSkin(1, 0));
+        Assert.Equal(Color.blue.ToString(), SkinManager.Instance.GetSkin(1, 2).GetColor().ToString());
+        Assert.Equal(Color.white.ToString(), skin.GetColor().ToString());
         Assert.True(skin.gameObject.activeInHierarchy);
         Assert.NotNull(P.GetComponentInChildren<Model>());
         skin.transform.position = new Vector3(50, 50, 50);
@@ -541,14 +543,18 @@ public class JobTests
     [Fact]
     public void EffectButtonsCapSinksWhilePressedAndFingerLoopsInTheTutorial()
     {
-        var button = GameObject("StartButton").GetComponent<EffectButton>();
+        // A button as the scene builds it, not yet pressed (the scene's own are pressed by other tests).
+        var button = (EffectButton)typeof(Scene).GetMethod("Effect", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "NewButton", null });
+        EngineHost.Step();
         var cap = button.transform.GetChild(1);
+        Assert.Equal(50, cap.localPosition.y);
         button.OnPointerDown(new PointerEventData());
         Assert.Equal(10, cap.localPosition.y);
         button.OnPointerUp(new PointerEventData());
         Assert.Equal(50, cap.localPosition.y);
         button.SetColor(Color.white);
         Assert.Equal(new Color(0.8f, 0.8f, 0.93f, 0.93f).ToString(), button.transform.GetChild(0).GetComponent<Image>().color.ToString());
+        UnityEngine.Object.Destroy(button.gameObject);
 
         try
         {

@@ -29,7 +29,20 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [field: SerializeField] public Material[] materials { get; set; } = new Material[0];
+        [SerializeField] Material[] sharedMaterials = new Material[0];
+        bool instanced;
+
+        /// As in Unity, the first read gives this renderer its own copies of the shared materials.
+        public Material[] materials
+        {
+            get
+            {
+                if (!instanced) sharedMaterials = Array.ConvertAll(sharedMaterials, m => m ? new Material { name = m.name, color = m.color } : m);
+                instanced = true;
+                return sharedMaterials;
+            }
+            set => sharedMaterials = value;
+        }
     }
 
     public sealed class MeshRenderer : Renderer { }
