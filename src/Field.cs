@@ -68,11 +68,13 @@ public class Field : MonoBehaviour
     {
         foreach (var part in this.BreakableParts)
         {
+            part.DOKill();
             part.localPosition = GetBreakablePos(part.name);
 
             var renderer = part.GetComponent<MeshRenderer>();
             foreach (var material in renderer.materials)
             {
+                material.DOKill();
                 material.color = Color.white;
             }
         }
@@ -92,8 +94,6 @@ public class Field : MonoBehaviour
             }
         }
 
-        // Stopping the coroutines leaves the DOTween colour and move tweens they already started
-        // running.
         currentIndex = 0;
     }
 

@@ -385,14 +385,20 @@ public class RuleTests
         var w = AtTitle();
         try
         {
-            // Break coroutines and tweens of an earlier round run on at the title; Reset does not stop the tweens.
-            w.Do("wait 3");
+            // One stage in both slots, so the next round opens on the field left while a part drops.
+            Scene.Set(FieldManager.Instance, "stages", new[] { w.Scene.Stages[1], w.Scene.Stages[1] });
+            var parts = w.Scene.Stages[1].transform.GetChild(1); // "Parts" in Scene.cs
+            int n = parts.childCount - 1;
+            var all = Enumerable.Range(0, n + 1).Select(parts.GetChild).ToArray();
+            w.ToGame();
+            World.Drop(w.Player);
+            Assert.True(World.Until(() => World.GameObject("ContinueButton").activeInHierarchy && all.Any(p => p.position.y is < -0.01f and > -40)));
+            w.Do("tap ContinueButton");
             Scene.Set(FieldManager.Instance, "timeOfOnePlay", 6f); // a short play, as the inspector would set it
             w.ToGame();
+            Assert.All(all, p => Assert.Equal((0f, Color.white), (p.position.y, p.GetComponent<MeshRenderer>().materials[1].color)));
             var t0 = EngineHost.Time;
             Kinematic(w, true); // nobody falls while the field is watched
-            var parts = FieldManager.Instance.currentField.transform.GetChild(1); // "Parts" in Scene.cs
-            int n = parts.childCount - 1;
             float every = FieldManager.Instance.TimeofOnePlay / n;
             var part = Enumerable.Range(0, 3).Select(k => parts.GetChild(n - k)).ToArray();
             var y0 = part.Select(p => p.position.y).ToArray();
@@ -421,6 +427,7 @@ public class RuleTests
         finally
         {
             Scene.Set(FieldManager.Instance, "timeOfOnePlay", 60f);
+            Scene.Set(FieldManager.Instance, "stages", w.Scene.Stages);
             Kinematic(w, false);
             w.ToTitle();
         }

@@ -1,4 +1,4 @@
-// Stand-in for DOTween (no registry serves it): Tween, Tweener, eases, DOScale/DOMove*/DOColor/DOFade, DOVirtual.
+// Stand-in for DOTween (no registry serves it): Tween, Tweener, eases, DOScale/DOMove*/DOColor/DOFade, DOKill, DOVirtual.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -65,6 +65,8 @@ namespace DG.Tweening
             return tween;
         }
 
+        internal static int Kill(Object target) => tweens.RemoveAll(t => ReferenceEquals(t.target, target));
+
         void Update()
         {
             if (this != instance) return;
@@ -127,6 +129,10 @@ namespace DG.Tweening
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
             To(target, duration, () => target.alpha, v => target.alpha = v, endValue, Lerp);
+
+        // Removes the target's tweens where they stand and returns how many.
+        public static int DOKill(this Component target) => TweenRunner.Kill(target);
+        public static int DOKill(this Material target) => TweenRunner.Kill(target);
     }
 
     public static class DOVirtual
