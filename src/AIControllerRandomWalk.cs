@@ -11,8 +11,8 @@ public class AIControllerRandomWalk
     protected float timer;
     protected BallHolderController character;
 
-    readonly Quaternion leftTurn = Quaternion.Euler(0f, 5f, 0f);
-    Quaternion rightTurn = Quaternion.Euler(0f, -5f, 0f);
+    readonly Quaternion leftTurn = Quaternion.Euler(0f, -5f, 0f);
+    Quaternion rightTurn = Quaternion.Euler(0f, 5f, 0f);
     private int layerMask;
 
     public virtual void Init(AIInputWrapper input, BallHolderController character, int layerMask)
@@ -119,7 +119,7 @@ public class AIControllerRandomWalk
             {
                 if (isLeftHit is false)
                 {
-                    input.Direction = leftTurn * input.Direction;
+                    input.Direction = rightTurn * input.Direction;
                 }
                 else
                 {

@@ -58,7 +58,7 @@ public class BallHolderController : MonoBehaviour
         StateManager.CountDown.OnStart.Subscribe(_ =>
          {
              this.Init();
-         });
+         }).AddTo(this);
 
         // The value passed in is the victim's kill count, incremented here. Example: the victim
         // had 2 kills, so the killer grows by 3 × 0.5 = 1.5 in scale.
@@ -98,7 +98,7 @@ public class BallHolderController : MonoBehaviour
             {
                 Debug.Log(e);
             }
-        });
+        }).AddTo(this);
     }
 
     private void OnTriggerEnter(Collider other)
@@ -277,7 +277,7 @@ public class BallHolderController : MonoBehaviour
         // Squaring while keeping the sign makes small stick tilts weaker. Example: 0.5 becomes
         // 0.25.
         inputDir.x = Mathf.Abs(inputDir.x) * inputDir.x;
-        inputDir.y = Mathf.Abs(inputDir.y) * inputDir.y;
+        inputDir.z = Mathf.Abs(inputDir.z) * inputDir.z;
 
         if (inputDir.magnitude > 0)
         {

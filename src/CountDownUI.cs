@@ -30,7 +30,7 @@ public class CountDownUI : MonoBehaviour
             TutorialViewer.SetActive(true);
             GoText.SetActive(false);
             ReadyText.gameObject.SetActive(true);
-            ReadyText.localScale = Vector3.one * 1;
+            ReadyText.localScale = Vector3.one * 0.1f;
             ReadyText.DOScale(1, 0.7f).SetEase(Ease.OutBack);
         });
 

@@ -23,7 +23,7 @@ public class EffectButton : Button
 	}
 	public override void OnPointerDown(PointerEventData eventData)
 	{
-		base.OnPointerUp(eventData);
+		base.OnPointerDown(eventData);
 		Cap.transform.localPosition = CapDownedPos;
 	}
 

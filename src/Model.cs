@@ -41,23 +41,26 @@ public class Model : MonoBehaviour
 
         controller.OnJumping += this.CastOffTrail;
         controller.OnLanding += this.ReactiveTrail;
-        // This lambda cannot be removed, so it stays attached after the model is destroyed.
-        controller.OnDead += () => this.CastOffTrail(Vector3.zero);
+        System.Action onDead = () => this.CastOffTrail(Vector3.zero);
+        controller.OnDead += onDead;
 
-        // Unhooks the jump and landing handlers when the model is destroyed, so a controller that
-        // outlives its skin does not call into it.
+        // Unhooks the jump, landing and death handlers when the model is destroyed, so a
+        // controller that outlives its skin does not call into it.
         this.gameObject.OnDestroyAsObservable().Subscribe(_ =>
         {
             controller.OnJumping -= this.CastOffTrail;
             controller.OnLanding -= this.ReactiveTrail;
+            controller.OnDead -= onDead;
         });
 
-        controller.OnKillPlayer += _ => {
+        System.Action<int> onKillPlayer = _ => {
             foreach( var trail in this.trails){
                 // Trail width follows the holder's x scale after each kill.
                 trail.startWidth = traillWidth * controller.transform.localScale.x;
             }
         };
+        controller.OnKillPlayer += onKillPlayer;
+        this.gameObject.OnDestroyAsObservable().Subscribe(_ => controller.OnKillPlayer -= onKillPlayer);
     }
 
     void CastOffTrail(Vector3 blowDir)

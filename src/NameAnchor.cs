@@ -39,7 +39,7 @@ public class NameAnchor : MonoBehaviour
                 pos += Vector3.up * 120;
                 pos.x -= 50;
                 transform.position =   pos;//オブジェクト追従
-            });
+            }).AddTo(this);
 
     }
 

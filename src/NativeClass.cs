@@ -27,15 +27,16 @@ public class NativeClass
     {
         Debug.Log("ShowBanner");
 
-        // A new AndroidJavaClass handle is made on each call and only its static methods are used.
-        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        // A new AndroidJavaClass handle is made on each call, only its static methods are used, and it
+        // is disposed when the call ends.
+        using AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
         obj.CallStatic("showBanner", getLocaltionName(location));
     }
 
     public static void HideBanner(BannerLocation location)
     {
         Debug.Log("HideBanner");
-        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        using AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
         obj.CallStatic("hideBanner", getLocaltionName(location));
     }
 
@@ -43,7 +44,7 @@ public class NativeClass
     {
 
         Debug.Log("showInterstitialAd");
-        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        using AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
         obj.CallStatic("showInterstitialAd");
     }
 
@@ -52,7 +53,7 @@ public class NativeClass
     /// </summary>
     public static void GameExit()
     {
-        AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
+        using AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
         obj.CallStatic("gameExit");
     }
 }

@@ -218,7 +218,7 @@ public class ScoreManager : SingletonMonoBehaviour<ScoreManager> {
     public int AddExtExp(float mul)
     {
         mul -= 1;
-        if(mul < 1)
+        if(mul < 0)
         {
             return 0;
         }
@@ -275,8 +275,10 @@ public class ScoreManager : SingletonMonoBehaviour<ScoreManager> {
     {
         store.Set<int>(keys.exp, Exp);
         store.Set<int>(keys.rank, Rank);
-        if (BestOrder > PlayerOrder)
+        // 0 is the default of a fresh install, before any game has been placed.
+        if (BestOrder == 0 || BestOrder > PlayerOrder)
         {
+            BestOrder = PlayerOrder;
             store.Set<int>(keys.bestOrder, PlayerOrder);
         }
         store.Set<int>(keys.topCount, TopCount);

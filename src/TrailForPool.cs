@@ -27,11 +27,11 @@ public class TrailForPool : MonoBehaviour
             trail.time = 0;
             if (pool != null)
                 pool.Return(this);
-        });
+        }).AddTo(this);
 
         StateManager.Game.OnStart.Subscribe(_ => {
             trail.time = 3;
-        });
+        }).AddTo(this);
     }
 
     void Update()

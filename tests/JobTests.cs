@@ -156,6 +156,9 @@ public class JobTests
             w.Do("release", "drag 0 -20 0.2");
             Assert.Equal(-1, P.transform.forward.z, 2);
             Assert.Equal(-1, GameObject("Arrow").transform.forward.z, 2);
+            // Both axes of a diagonal drag are weakened alike, so the heading stays diagonal.
+            w.Do("release", "drag 20 20 1");
+            Assert.Equal(P.transform.forward.x, P.transform.forward.z, 2);
             w.Do("release");
         }
         finally { w.ToTitle(); }
@@ -224,6 +227,19 @@ public class JobTests
         try
         {
             w.ToGame();
+            // With ground under one side only, near or further on, a walking bot steers toward that side.
+            var edge = w.Rule.ActiveEnemies[0];
+            var (ai, start) = (edge.GetComponent<AIInputWrapper>(), edge.transform.position);
+            foreach (var x in new[] { 19f, -19f, 24.5f, -24.5f })
+            {
+                ai.ChangeAI(AIInputWrapper.AiType.RandomWalk);
+                edge.transform.position = new Vector3(x, 0, 0);
+                edge.transform.rotation = Quaternion.identity;
+                ai.Direction = new Vector3(0, 0, 1);
+                EngineHost.Step();
+                Assert.True(ai.Direction.x * x < 0, $"at {x} it turns to {ai.Direction}");
+            }
+            edge.transform.position = start;
             var bots = w.Rule.ActiveEnemies.ToArray();
             var at = bots.Select(b => b.transform.position).ToArray();
             w.Do("wait 3");
@@ -396,6 +412,8 @@ public class JobTests
             var saved = new KeyValueStoreRepository(ObjectStorage.Default).Get("DefaultKVS");
             Assert.Equal(ScoreManager.Instance.Exp, saved.GetInt("Exp"));
             Assert.Equal(ScoreManager.Instance.Rank, saved.GetInt("Rank"));
+            Assert.InRange(ScoreManager.Instance.BestOrder, 1, order);
+            Assert.Equal(ScoreManager.Instance.BestOrder, saved.GetInt("BestOrder"));
 
             w.Do("wait 0.4");
             Assert.False(GameObject("ContinueButton").activeInHierarchy);
@@ -455,6 +473,14 @@ public class JobTests
     [Fact]
     public void SkinsAreCopiesWithTrailsThatFollowAndRenew()
     {
+        // A new skin takes the player's old one's place, and none of the old one's handlers stay.
+        var events = new[] { "OnDead", "OnKillPlayer", "OnJumping", "OnLanding" };
+        int[] Handlers() => events.Select(e => ((Delegate)Private(P, e)).GetInvocationList().Length).ToArray();
+        var handlers = Handlers();
+        PlayerStateController.Instance.ChangeSkin(SkinManager.Instance.GetSkin(0, 0));
+        EngineHost.Step();
+        Assert.Equal(handlers, Handlers());
+
         var skin = SkinManager.Instance.GetSkin(1, 0);
         Assert.NotSame(skin, SkinManager.Instance.GetSkin(1, 0));
         Assert.Equal(Color.blue.ToString(), SkinManager.Instance.GetSkin(1, 2).GetColor().ToString());

@@ -105,8 +105,8 @@ public class RuleTests
             var saved = KeyValueStore.Get("DefaultKVS");
             Assert.Equal((score.Exp, score.Rank), (saved.GetInt("Exp"), saved.GetInt("Rank")));
 
-            Assert.Equal((0, 0, gained, 2 * gained, (int)(gained * 1.5f)),
-                (score.AddExtExp(1.5f), score.AddExtExp(1.99f), score.AddExtExp(2f), score.AddExtExp(3f), score.AddExtExp(2.5f)));
+            Assert.Equal(((int)(gained * 0.5f), 0, gained, 2 * gained, (int)(gained * 1.5f)),
+                (score.AddExtExp(1.5f), score.AddExtExp(0.5f), score.AddExtExp(2f), score.AddExtExp(3f), score.AddExtExp(2.5f)));
         }
         finally { w.ToTitle(); }
     }

@@ -1,4 +1,4 @@
-// Stand-in for UniRx (no registry serves it): Subject, ReactiveProperty, Observable, triggers, ObjectPool.
+// Stand-in for UniRx (no registry serves it): Subject, ReactiveProperty, Observable, triggers, ObjectPool, AddTo.
 using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
@@ -180,6 +180,16 @@ namespace UniRx
     {
         public static IDisposable Subscribe<T>(this IObservable<T> source) => source.Subscribe(new Observer<T>(_ => { }));
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => source.Subscribe(new Observer<T>(onNext));
+    }
+
+    public static class DisposableExtensions
+    {
+        /// Disposes the subscription when the component's object is destroyed.
+        public static T AddTo<T>(this T disposable, Component component) where T : IDisposable
+        {
+            Triggers.ObservableTriggerExtensions.OnDestroyAsObservable(component.gameObject).Subscribe(_ => disposable.Dispose());
+            return disposable;
+        }
     }
 }
 

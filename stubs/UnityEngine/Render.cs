@@ -66,7 +66,7 @@ namespace UnityEngine
     }
 
     /// Stands in for the game's Android plugin (com.jni.CallbackHelper): prints each call, shows no ad, and gameExit quits.
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         readonly string className;
         public AndroidJavaObject(string className) { this.className = className; }
@@ -76,6 +76,9 @@ namespace UnityEngine
             Console.Out.WriteLine($"android: {className}.{methodName}({string.Join(", ", args)})");
             if (methodName == "gameExit") Core.quit = true;
         }
+
+        /// No Java reference is held, so there is nothing to release.
+        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
