@@ -27,8 +27,8 @@ public class NativeClass
     {
         Debug.Log("ShowBanner");
 
-        // A new AndroidJavaClass handle is made on each call, only its static methods are used, and it
-        // is disposed when the call ends.
+        // A new AndroidJavaClass handle is made on each call, only its static methods are used, and
+        // it is disposed when the call ends.
         using AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
         obj.CallStatic("showBanner", getLocaltionName(location));
     }
