@@ -20,7 +20,7 @@ public class AIControllerAttackPlayer : AIControllerRandomWalk
             this.UpdateIntervalTime = Random.Range(1f, 2.5f);
 
             // 逃げる
-            Vector3 dir = input.transform.position - SingletonMonoBehaviour<GameRuleController>.Instance.Player.transform.position;
+            Vector3 dir = input.transform.position - GameRuleController.Instance.Player.transform.position;
             // It only flees while the player is within 3 units; further away it wanders, so it
             // does not run off indefinitely.
             if (dir.magnitude < 3)
@@ -38,7 +38,7 @@ public class AIControllerAttackPlayer : AIControllerRandomWalk
             this.UpdateIntervalTime = Random.Range(0.1f, 0.7f);
 
             // 追跡
-            Vector3 dir = SingletonMonoBehaviour<GameRuleController>.Instance.Player.transform.position - input.transform.position;
+            Vector3 dir = GameRuleController.Instance.Player.transform.position - input.transform.position;
             dir.y = 0;
             dir = dir.normalized;
             input.Direction = dir;
@@ -58,7 +58,7 @@ public class AIControllerAttackPlayer : AIControllerRandomWalk
 
         // A dot product above 0.95 means the player is within roughly 18 degrees of facing, so
         // shots are only taken when lined up.
-        if (Vector3.Dot((SingletonMonoBehaviour<GameRuleController>.Instance.Player.transform.position - input.transform.position).normalized, input.transform.forward) > 0.95f)
+        if (Vector3.Dot((GameRuleController.Instance.Player.transform.position - input.transform.position).normalized, input.transform.forward) > 0.95f)
         {
             character.Shoot();
         }

@@ -85,7 +85,7 @@ public class BallHolderController : MonoBehaviour
             {
                 if (this.heldBall != null && this.heldBall.gameObject.activeSelf)
                 {
-                    SingletonMonoBehaviour<PoolManager>.Instance.snowballPool.Return(heldBall);
+                    PoolManager.Instance.snowballPool.Return(heldBall);
                     this.heldBall = null;
                 }
 
@@ -301,7 +301,7 @@ public class BallHolderController : MonoBehaviour
 
     private void ShootSnowBall()
     {
-        if (SingletonMonoBehaviour<StateManager>.Instance.NowStateIs(StateManager.CountDown)) //カウントダウン中は発射できない
+        if (StateManager.Instance.NowStateIs(StateManager.CountDown)) //カウントダウン中は発射できない
         {
             return;
         }
@@ -339,22 +339,22 @@ public class BallHolderController : MonoBehaviour
             yield break;
         }
 
-        if (SingletonMonoBehaviour<StateManager>.Instance.NowStateIs(StateManager.Title)) //タイトル時は雪玉は作らない
+        if (StateManager.Instance.NowStateIs(StateManager.Title)) //タイトル時は雪玉は作らない
         {
             yield break;
         }
 
-        if( SingletonMonoBehaviour<StateManager>.Instance.NowStateIs( StateManager.SkinUI ) ) //スキン選択時は雪玉は作らない
+        if( StateManager.Instance.NowStateIs( StateManager.SkinUI ) ) //スキン選択時は雪玉は作らない
         {
             yield break;
         }
 
-        if (SingletonMonoBehaviour<StateManager>.Instance.NowStateIs(StateManager.SettingUI)) //設定時は雪玉は作らない
+        if (StateManager.Instance.NowStateIs(StateManager.SettingUI)) //設定時は雪玉は作らない
         {
             yield break;
         }
 
-        this.heldBall = SingletonMonoBehaviour<PoolManager>.Instance.snowballPool.Rent();
+        this.heldBall = PoolManager.Instance.snowballPool.Rent();
         heldBall.Init(this, this.snowballHoldPos.transform, size);
         this.heldBall.SizeUpRatio = 0.03f;
     }

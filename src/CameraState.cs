@@ -38,8 +38,8 @@ public class CameraState : MonoBehaviour
         {
             // The kill camera runs only when enabled in settings and the player did not finish
             // first (PlayerOrder 2 or more).
-            return SingletonMonoBehaviour<SettingManager>.Instance.EnableKillCameraResult
-                && 2 <= SingletonMonoBehaviour<ScoreManager>.Instance.PlayerOrder;
+            return SettingManager.Instance.EnableKillCameraResult
+                && 2 <= ScoreManager.Instance.PlayerOrder;
         }
     }
 

@@ -39,7 +39,7 @@ public class CountDownUI : MonoBehaviour
                       .Delay(TimeSpan.FromSeconds(2))
                       .Subscribe(_ =>
                       {
-                          SingletonMonoBehaviour<StateManager>.Instance.ShiftTo(StateManager.Game);
+                          StateManager.Instance.ShiftTo(StateManager.Game);
                       });
         StateManager.Game.OnStart.Subscribe(_ =>
         {

@@ -37,7 +37,7 @@ public class InGameUI : SingletonMonoBehaviour<InGameUI>
             // throws.
             enemyNameList[i].Camera = Camera;
             enemyNameList[i++].SetPlayer(player);
-            foreach (var enemy in SingletonMonoBehaviour<GameRuleController>.Instance.ActiveEnemies)
+            foreach (var enemy in GameRuleController.Instance.ActiveEnemies)
             {
                 enemyNameList[i].SetPlayer(enemy);
                 dirGuideList[i - 1].Init(enemy, Random.ColorHSV());
@@ -67,14 +67,14 @@ public class InGameUI : SingletonMonoBehaviour<InGameUI>
 
         // One name anchor per player including the local one, and one guide per other player.
         // PlayerNum 4 gives 4 anchors and 3 guides.
-        for (int i = 0; i < SingletonMonoBehaviour<GameRuleController>.Instance.PlayerNum; i++)
+        for (int i = 0; i < GameRuleController.Instance.PlayerNum; i++)
         {
             var na = Instantiate(nameAnchorPrefab, transform);
             na.Camera = Camera;
             enemyNameList.Add(na);
         }
 
-        for (int i = 0; i < SingletonMonoBehaviour<GameRuleController>.Instance.PlayerNum - 1; i++)
+        for (int i = 0; i < GameRuleController.Instance.PlayerNum - 1; i++)
         {
             var dg = Instantiate(directionGuidePrefab, transform);
             dg.camera = Camera;
@@ -97,7 +97,7 @@ public class InGameUI : SingletonMonoBehaviour<InGameUI>
             });
         };
 
-        SingletonMonoBehaviour<ScoreManager>.Instance.OnUpdateKillPerOneGame.Subscribe(count => 
+        ScoreManager.Instance.OnUpdateKillPerOneGame.Subscribe(count => 
         {
             killCountText.text = $" 击倒:{count}";
         });

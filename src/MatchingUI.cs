@@ -21,12 +21,12 @@ public class MatchingUI : MonoBehaviour {
     void Start()
     {
         gameObject.SetActive(false);
-        InitUI(SingletonMonoBehaviour<GameRuleController>.Instance.PlayerNum);
+        InitUI(GameRuleController.Instance.PlayerNum);
         StateManager.Matching.OnStart.Subscribe(_ => {
             // With the matching screen disabled, the state goes straight to CountDown.
-            if (!SingletonMonoBehaviour<SettingManager>.Instance.EnableMatchingUI)
+            if (!SettingManager.Instance.EnableMatchingUI)
             {
-                SingletonMonoBehaviour<StateManager>.Instance.ShiftTo(StateManager.CountDown);
+                StateManager.Instance.ShiftTo(StateManager.CountDown);
                 gameObject.SetActive(false);
                 return;
             }
@@ -37,10 +37,10 @@ public class MatchingUI : MonoBehaviour {
         // Runs two frames after Matching starts, after joinedIndex has been reset. The player
         // fills slot 0 and the enemies fill the rest.
         StateManager.Matching.OnStart.DelayFrame(2).Subscribe(_ => {
-            if (!SingletonMonoBehaviour<SettingManager>.Instance.EnableMatchingUI) return;
+            if (!SettingManager.Instance.EnableMatchingUI) return;
             AddEnemy(Player, true);
 
-            foreach (var enemy in SingletonMonoBehaviour<GameRuleController>.Instance.ActiveEnemies)
+            foreach (var enemy in GameRuleController.Instance.ActiveEnemies)
             {
                 AddEnemy(enemy);
             }
@@ -71,7 +71,7 @@ public class MatchingUI : MonoBehaviour {
     {
         // Throws if more players join than there are slots.
         var t = matchingPlayerUIs[joinedIndex];
-        t.GetComponentInChildren<Image>().sprite = SingletonMonoBehaviour<RankIcons>.Instance.GetImageFromIdx(enemy.Rank);
+        t.GetComponentInChildren<Image>().sprite = RankIcons.Instance.GetImageFromIdx(enemy.Rank);
         // The character model is moved into its slot and scaled by 40 to fit the UI. The player
         // gets the mirrored yaw of 150 instead of -150.
         enemy.transform.SetParent(t.transform, false);
@@ -105,6 +105,6 @@ public class MatchingUI : MonoBehaviour {
         }
         // A 1.3 s pause after the last player joins, then the countdown.
         yield return new WaitForSeconds(1.3f);
-        SingletonMonoBehaviour<StateManager>.Instance.ShiftTo(StateManager.CountDown);
+        StateManager.Instance.ShiftTo(StateManager.CountDown);
     }
 }

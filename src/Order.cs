@@ -38,7 +38,7 @@ public class Order : MonoBehaviour
     public void SetIsPlayer()
     {
         Base.sprite = BaseImageForPlayer;
-        rankIcon.sprite = SingletonMonoBehaviour<RankIcons>.Instance.GetImageFromIdx(SingletonMonoBehaviour<ScoreManager>.Instance.Rank);
+        rankIcon.sprite = RankIcons.Instance.GetImageFromIdx(ScoreManager.Instance.Rank);
     }
 
     public void SetOrder(int order, Color color)
@@ -56,7 +56,7 @@ public class Order : MonoBehaviour
 
     public void SetIcon(int rank)
     {
-        rankIcon.sprite = SingletonMonoBehaviour<RankIcons>.Instance.GetImageFromIdx(rank);
+        rankIcon.sprite = RankIcons.Instance.GetImageFromIdx(rank);
         rankIcon.color = Color.white;
     }
 

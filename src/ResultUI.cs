@@ -13,7 +13,7 @@ public class ResultUI : MonoBehaviour
     /// Kill-cam layout is used only when the setting is on and the player did not finish first
     /// (PlayerOrder of 2 or more).
     /// </summary>
-    private bool isKillCamMode => SingletonMonoBehaviour<SettingManager>.Instance.EnableKillCameraResult && !(SingletonMonoBehaviour<ScoreManager>.Instance.PlayerOrder <= 1);
+    private bool isKillCamMode => SettingManager.Instance.EnableKillCameraResult && !(ScoreManager.Instance.PlayerOrder <= 1);
 
     [SerializeField] private BallHolderController player;
     [SerializeField] private GameObject UIforTop, UIforUnder2;
@@ -39,7 +39,7 @@ public class ResultUI : MonoBehaviour
         gameObject.SetActive(false);
         // Slots fill from the bottom. Each confirmed player decrements this first, so with 4
         // players the first name goes to index 3 (4th) and the last to index 0 (1st).
-        confirmedTopOrder = SingletonMonoBehaviour<GameRuleController>.Instance.PlayerNum;
+        confirmedTopOrder = GameRuleController.Instance.PlayerNum;
 
         ContinueButton.gameObject.SetActive(false);
 
@@ -55,8 +55,8 @@ public class ResultUI : MonoBehaviour
             SetHeaderImage();
             gameObject.SetActive(true);
             StartCoroutine(ShowButtonAnimation());
-            ExpText.text = string.Format("+{0}", SingletonMonoBehaviour<ScoreManager>.Instance.currentExp);
-            KillCount.text = string.Format("{0}", SingletonMonoBehaviour<ScoreManager>.Instance.KillPerOneGame);
+            ExpText.text = string.Format("+{0}", ScoreManager.Instance.currentExp);
+            KillCount.text = string.Format("{0}", ScoreManager.Instance.KillPerOneGame);
 
             // Stays empty when no player landed the last blow.
             PlayerKillerName.text = player.LastBlowPlayer != null ? string.Format("killed by {0}", player.LastBlowPlayer.PlayerName) : string.Empty;
@@ -66,13 +66,13 @@ public class ResultUI : MonoBehaviour
             gameObject.SetActive(false);
             ContinueButton.gameObject.SetActive(false);
             // Restored to PlayerNum so the next game fills its slots from the bottom again.
-            confirmedTopOrder = SingletonMonoBehaviour<GameRuleController>.Instance.PlayerNum;
+            confirmedTopOrder = GameRuleController.Instance.PlayerNum;
             foreach (var order in orders) {
                 order.Reset();   
             }
         });
 
-        SingletonMonoBehaviour<ScoreManager>.Instance.OnAddPlayerName += player => {
+        ScoreManager.Instance.OnAddPlayerName += player => {
             SetConfirmedOrderData(player);
             if (player.PlayerName == this.player.PlayerName) {
                 // SetConfirmedOrderData has just decremented confirmedTopOrder, so it now indexes
@@ -82,7 +82,7 @@ public class ResultUI : MonoBehaviour
             }
         };
 
-        for (int i = 0; i < SingletonMonoBehaviour<GameRuleController>.Instance.PlayerNum; ++i)
+        for (int i = 0; i < GameRuleController.Instance.PlayerNum; ++i)
         {
             var el = Instantiate(orderItemPrefab, orderListBase);
             orders.Add(el);
@@ -120,7 +120,7 @@ public class ResultUI : MonoBehaviour
     }
 
     private void SetHeaderImage() {
-        var order = SingletonMonoBehaviour<ScoreManager>.Instance.PlayerOrder;
+        var order = ScoreManager.Instance.PlayerOrder;
         OrderHeaderText.text = NumToOrderText(order);
         // Orders 1 to 4 map to colours 0 to 3. Later places use colour 3, and 0 or below clamps to
         // 0.
@@ -129,7 +129,7 @@ public class ResultUI : MonoBehaviour
     }
 
     private void backToTitle() {
-        SingletonMonoBehaviour<StateManager>.Instance.ShiftTo(StateManager.Back);
+        StateManager.Instance.ShiftTo(StateManager.Back);
     }
 
     public static string NumToOrderText(int order) {

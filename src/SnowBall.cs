@@ -135,7 +135,7 @@ public class SnowBall : MonoBehaviour {
          * case of >1: other is heavy     => cross + reflection   => My accel ++
          * case of same size              => cross + cross+reflect
          */
-        if (SingletonMonoBehaviour<SettingManager>.Instance.EnableSnowballBounce)
+        if (SettingManager.Instance.EnableSnowballBounce)
         {
             const float finishRange = 1.5f;
             //自分の方が" finishRange " 倍ほどデカかったら，自分の方が勝つ．
@@ -209,7 +209,7 @@ public class SnowBall : MonoBehaviour {
     public void Crash()
     {
         // Owner is read after returning to the pool and cleared last, so it is notified once here.
-        SingletonMonoBehaviour<PoolManager>.Instance.snowballPool.Return(this);
+        PoolManager.Instance.snowballPool.Return(this);
         var prev = owner;
         if(prev != null)
         {

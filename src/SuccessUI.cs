@@ -28,7 +28,7 @@ public class SuccessUI : MonoBehaviour
         // A separate subscription on the same event. It moves to Result three seconds after
         // Success starts, whatever the tweens are doing.
         StateManager.Success.OnStart.Delay(TimeSpan.FromSeconds(3)).Subscribe(_ => {
-            SingletonMonoBehaviour<StateManager>.Instance.ShiftTo(StateManager.Result);
+            StateManager.Instance.ShiftTo(StateManager.Result);
         });
 
         StateManager.Success.OnEnd.Subscribe(_ => {

@@ -46,7 +46,7 @@ public class TitleUI : SingletonMonoBehaviour<TitleUI>
     }
 
     public void OnClickStartButton() {
-        SingletonMonoBehaviour<StateManager>.Instance.ShiftTo(StateManager.Matching);
+        StateManager.Instance.ShiftTo(StateManager.Matching);
     }
 
     public void OnChangedName() {
@@ -56,6 +56,6 @@ public class TitleUI : SingletonMonoBehaviour<TitleUI>
     }
 
     public void OnClickSkinButton() {
-        SingletonMonoBehaviour<StateManager>.Instance.ShiftTo(StateManager.SkinUI);
+        StateManager.Instance.ShiftTo(StateManager.SkinUI);
     }
 }
