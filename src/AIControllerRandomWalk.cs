@@ -71,10 +71,10 @@ public class AIControllerRandomWalk
             // lower ground still counts.
             origin += targetDirection * 5; //危ないので例外的に遠くを見る
             bool IsForwardStageEnd = Physics.Raycast(origin + targetDirection * 3, Vector3.down, out hit, 10f, layerMask);
-            bool IslLeftStageEnd = Physics.Raycast(origin - input.transform.right * 6, Vector3.down, out hit, 10f, layerMask);
+            bool IsLeftStageEnd = Physics.Raycast(origin - input.transform.right * 6, Vector3.down, out hit, 10f, layerMask);
             bool IsRightStageEnd = Physics.Raycast(origin + input.transform.right * 6, Vector3.down, out hit, 10f, layerMask);
 
-            if (IsForwardStageEnd is false && IslLeftStageEnd is false && IsRightStageEnd is false)
+            if (IsForwardStageEnd is false && IsLeftStageEnd is false && IsRightStageEnd is false)
             {
                 // No ground anywhere ahead: turn 90 degrees on the spot.
                 input.Direction = Quaternion.Euler(0, 90, 0) * input.Direction;
@@ -82,9 +82,9 @@ public class AIControllerRandomWalk
             }
 
             // Ground on exactly one side: steer 5 degrees this frame; it repeats frame by frame.
-            if(IslLeftStageEnd ^ IsRightStageEnd)
+            if(IsLeftStageEnd ^ IsRightStageEnd)
             {
-                if (IslLeftStageEnd)
+                if (IsLeftStageEnd)
                 {
                     input.Direction = leftTurn * input.Direction;
                 }

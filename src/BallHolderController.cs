@@ -158,10 +158,9 @@ public class BallHolderController : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite its name this returns true when the ball is too small (under 0.6) or absent; Shoot
-    /// treats true as "do not shoot".
+    /// True when the ball is too small (under 0.6) or absent; Shoot then does not shoot.
     /// </summary>
-    public bool CanShoot()
+    public bool CannotShoot()
     {
         //雪玉があるかどうか、あればサイズが規定値を超えているかどうか
         return (this.heldBall?.Size ?? 0) < 0.6f;
@@ -169,7 +168,7 @@ public class BallHolderController : MonoBehaviour
 
     public void Shoot()
     {
-        if (this.CanShoot())
+        if (this.CannotShoot())
         {
             return;
         }
@@ -229,13 +228,13 @@ public class BallHolderController : MonoBehaviour
     /// Only reacts when the destroyed ball is the one held now, so stale notifications from balls
     /// already fired are ignored.
     /// </summary>
-    public void OnDestroyOwnsBall(SnowBall destroiedBall)
+    public void OnDestroyOwnsBall(SnowBall destroyedBall)
     {
         if (this.heldBall == null)
         {
             return;
         }
-        if (this.heldBall != destroiedBall)
+        if (this.heldBall != destroyedBall)
         {
             return;
         }

@@ -83,7 +83,7 @@ public class Field : MonoBehaviour
 
         // Spreads the breaks over one play, e.g. 60 seconds over 12 parts starts a part every 5
         // seconds.
-        breakPerTime = FieldManager.Instance.TimeofOnePlay / this.BreakableParts.Count;
+        breakPerTime = FieldManager.Instance.TimeOfOnePlay / this.BreakableParts.Count;
 
         for (int i = 0; i < coroutines.Length; i++)
         {
@@ -103,7 +103,7 @@ public class Field : MonoBehaviour
         if (transform.localScale.x < 0.25f) return;
 
         // x and z lose 1 per full play time, so a scale of 1 would reach 0 after 60 seconds.
-        transform.localScale -= new Vector3(1, 0, 1) / FieldManager.Instance.TimeofOnePlay * Time.deltaTime;
+        transform.localScale -= new Vector3(1, 0, 1) / FieldManager.Instance.TimeOfOnePlay * Time.deltaTime;
     }
     public void UpdateStatusForBreak()
     {

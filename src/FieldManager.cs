@@ -7,7 +7,7 @@ public class FieldManager : SingletonMonoBehaviour<FieldManager>
     [SerializeField] float timeOfOnePlay = 60f;
     public Field currentField { get; private set; }
 
-    public float TimeofOnePlay
+    public float TimeOfOnePlay
     {
         get { return timeOfOnePlay; }
     }

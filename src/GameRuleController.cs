@@ -96,12 +96,12 @@ public class GameRuleController : SingletonMonoBehaviour<GameRuleController>
     }
 
 
-    void setEnemies(int playerNum)
+    void setEnemies(int enemyNum)
     {
         // Shuffles the shared name array, so each of the first enemyNum entries is a random
         // distinct name; enemyNum must not exceed the list length.
         nameList = nameList.OrderBy(i => Guid.NewGuid()).ToArray(); // C# で配列をシャッフルする - Qiita
-        for (int i = 0; i < playerNum; i++)
+        for (int i = 0; i < enemyNum; i++)
         {
             CreateEnemy(i);
         }

@@ -54,9 +54,9 @@ public class MatchingUI : MonoBehaviour {
     /// <summary>
     /// Called with PlayerNum, so there is one slot per player including the local one.
     /// </summary>
-    void InitUI(int enemyNum)
+    void InitUI(int playerNum)
     {
-        for (int i = 0; i < enemyNum; i++)
+        for (int i = 0; i < playerNum; i++)
         {
             var pt = Instantiate(matchingPlayerObj, matchingPlayerBase);
             var t = Instantiate(joinedPlayerNameText, joinedPlayerNameBase);

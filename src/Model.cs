@@ -40,7 +40,7 @@ public class Model : MonoBehaviour
         transform.position = controller.transform.position;
 
         controller.OnJumping += this.CastOffTrail;
-        controller.OnLanding += this.ReactiveTrail;
+        controller.OnLanding += this.ReactivateTrail;
         System.Action onDead = () => this.CastOffTrail(Vector3.zero);
         controller.OnDead += onDead;
 
@@ -49,7 +49,7 @@ public class Model : MonoBehaviour
         this.gameObject.OnDestroyAsObservable().Subscribe(_ =>
         {
             controller.OnJumping -= this.CastOffTrail;
-            controller.OnLanding -= this.ReactiveTrail;
+            controller.OnLanding -= this.ReactivateTrail;
             controller.OnDead -= onDead;
         });
 
@@ -88,7 +88,7 @@ public class Model : MonoBehaviour
 
     }
 
-    void ReactiveTrail(){
+    void ReactivateTrail(){
         foreach(var trail in this.trails){
             trail.time = 4f;
         }

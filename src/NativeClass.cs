@@ -11,7 +11,7 @@ public class NativeClass
     /// <summary>
     /// Only Home gets its own name; every other location is sent to the Java side as "default".
     /// </summary>
-    static string getLocaltionName(BannerLocation location)
+    static string getLocationName(BannerLocation location)
     {
         if(location == BannerLocation.HomeBanner)
         {
@@ -30,14 +30,14 @@ public class NativeClass
         // A new AndroidJavaClass handle is made on each call, only its static methods are used, and
         // it is disposed when the call ends.
         using AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
-        obj.CallStatic("showBanner", getLocaltionName(location));
+        obj.CallStatic("showBanner", getLocationName(location));
     }
 
     public static void HideBanner(BannerLocation location)
     {
         Debug.Log("HideBanner");
         using AndroidJavaObject obj = new AndroidJavaClass(JAVA_CLASS);
-        obj.CallStatic("hideBanner", getLocaltionName(location));
+        obj.CallStatic("hideBanner", getLocationName(location));
     }
 
     public static void ShowInterstitialAd()

@@ -32,7 +32,7 @@ public class SettingManager : SingletonMonoBehaviour<SettingManager> {
     bool enableCollectName = true;
     bool enableMatchingUI = true;
     bool enableKillCameraResult = true;
-    int intersticialSec = 30;
+    int interstitialSec = 30;
 
     /// <summary>
     /// These feature flags are fixed at true here and can only be read from outside.

@@ -51,7 +51,7 @@ public class SnowBall : MonoBehaviour {
     void FixedUpdate()
     {
         UpdateRolling();
-        RoleModel();
+        RollModel();
     }
     #endregion
     public void Init(BallHolderController owner, Transform anchor, float size)
@@ -93,7 +93,7 @@ public class SnowBall : MonoBehaviour {
     }
     void UpdateRolling()
     {
-        // prevPos is taken before the snap to the anchor, so RoleModel also rolls for movement
+        // prevPos is taken before the snap to the anchor, so RollModel also rolls for movement
         // caused by the holder.
         prevPos = transform.position;
         if (HolderAnchor != null)
@@ -119,7 +119,7 @@ public class SnowBall : MonoBehaviour {
         transform.localScale = new Vector3(Size, Size, Size);
     }
 
-    void RoleModel()
+    void RollModel()
     {
         var preDiff = transform.position - prevPos;
         // The axis is horizontal and across the motion; zero motion gives a zero angle.

@@ -399,7 +399,7 @@ public class RuleTests
             Assert.All(all, p => Assert.Equal((0f, Color.white), (p.position.y, p.GetComponent<MeshRenderer>().materials[1].color)));
             var t0 = EngineHost.Time;
             Kinematic(w, true); // nobody falls while the field is watched
-            float every = FieldManager.Instance.TimeofOnePlay / n;
+            float every = FieldManager.Instance.TimeOfOnePlay / n;
             var part = Enumerable.Range(0, 3).Select(k => parts.GetChild(n - k)).ToArray();
             var y0 = part.Select(p => p.position.y).ToArray();
             var first = parts.GetChild(0).localPosition;
