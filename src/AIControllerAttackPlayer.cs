@@ -47,7 +47,7 @@ public class AIControllerAttackPlayer : AIControllerRandomWalk
 
     protected override void ThoughtShooting()
     {
-        if ((character != null ? character.heldBall : null) == null)
+        if (character == null || character.heldBall == null)
         {
             return;
         }

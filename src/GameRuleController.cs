@@ -92,7 +92,6 @@ public class GameRuleController : SingletonMonoBehaviour<GameRuleController>
     {
         setEnemies(enemyNum);
         this.nowPlayerCount = this.PlayerNum;
-        ;
     }
 
 

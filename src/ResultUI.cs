@@ -13,7 +13,7 @@ public class ResultUI : MonoBehaviour
     /// Kill-cam layout is used only when the setting is on and the player did not finish first
     /// (PlayerOrder of 2 or more).
     /// </summary>
-    private bool isKillCamMode => SettingManager.Instance.EnableKillCameraResult && !(ScoreManager.Instance.PlayerOrder <= 1);
+    private bool isKillCamMode => SettingManager.Instance.EnableKillCameraResult && 2 <= ScoreManager.Instance.PlayerOrder;
 
     [SerializeField] private BallHolderController player;
     [SerializeField] private GameObject UIforTop, UIforUnder2;

@@ -210,10 +210,9 @@ public class SnowBall : MonoBehaviour {
     {
         // Owner is read after returning to the pool and cleared last, so it is notified once here.
         PoolManager.Instance.snowballPool.Return(this);
-        var prev = owner;
-        if(prev != null)
+        if(owner != null)
         {
-            prev.OnDestroyOwnsBall(this);
+            owner.OnDestroyOwnsBall(this);
         }
         owner = null;
     }
@@ -235,10 +234,9 @@ public class SnowBall : MonoBehaviour {
         }
         rigid.useGravity = true;
         AccelDirection = Vector3.Reflect(AccelDirection, collision.contacts[0].normal);
-        var prev = owner;
-        if (prev != null)
+        if (owner != null)
         {
-            prev.OnDestroyOwnsBall(this);
+            owner.OnDestroyOwnsBall(this);
         }
         // Detached from the holder so UpdateRolling no longer snaps it back. The owner field is
         // kept, so a later player hit still credits the thrower.
