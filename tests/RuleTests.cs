@@ -238,7 +238,7 @@ public class RuleTests
     public void SnowballAgainstSnowball()
     {
         var w = AtTitle();
-        var pool = SingletonMonoBehaviour<PoolManager>.Instance.snowballPool;
+        var pool = PoolManager.Instance.snowballPool;
         var anchors = new List<GameObject>();
         var balls = new List<SnowBall>();
         SnowBall Ball(float x, float size)
@@ -284,7 +284,7 @@ public class RuleTests
     public void SnowballAgainstCharacter()
     {
         var w = AtTitle();
-        var pool = SingletonMonoBehaviour<PoolManager>.Instance.snowballPool;
+        var pool = PoolManager.Instance.snowballPool;
         var anchor = new GameObject("TestAnchor");
         try
         {
